@@ -51,7 +51,7 @@ namespace Seagull.Librarian
             {
                 dbConnection.Close();
             }
-            return !bValid;
+            return bValid;
         }
     }
 }
