@@ -56,6 +56,14 @@ namespace Seagull.Librarian.Core
         }
 
         /// <summary>
+        /// Gets the security context that answers permission checks on the vault.
+        /// </summary>
+        public static Seagull.Security.IVaultSecurityContext GetSecurityContext()
+        {
+            return Seagull.Security.VaultSecurityContext.Instance;
+        }
+
+        /// <summary>
         /// Gets the folder that holds the path, or null for the root.
         /// </summary>
         public static string GetParentPath( string path )
