@@ -52,7 +52,7 @@ namespace Seagull.Librarian.Core
         /// </summary>
         public static DbConnection CreateConnection()
         {
-            return new SqliteConnection( "Data Source=" + _databasePath );
+            return new SqliteConnection( "Data Source=" + _databasePath + ";FailIfMissing=True" );
         }
 
         /// <summary>
