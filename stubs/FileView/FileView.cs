@@ -65,7 +65,7 @@ namespace LogicNP.FileViewControl
             }
         }
 
-        /// <summary>File patterns such as "*.txt;*.doc" (any case); folders are always listed; empty lists every file.</summary>
+        /// <summary>File patterns such as "*.txt;*.doc" (any case); folders and shortcuts (.lnk, whose targets the caller judges) are always listed; empty lists every file.</summary>
         public string FilePattern
         {
             get => _filePattern;
@@ -230,7 +230,7 @@ namespace LogicNP.FileViewControl
                 Run(() =>
                 {
                     foreach (FileSystemInfo info in folder.GetDirectories().OrderBy(f => f.Name, StringComparer.CurrentCultureIgnoreCase).Concat<FileSystemInfo>(
-                        folder.GetFiles().Where(f => patterns.Length == 0 || match.IsMatch(f.Name)).OrderBy(f => f.Name, StringComparer.CurrentCultureIgnoreCase)))
+                        folder.GetFiles().Where(f => patterns.Length == 0 || match.IsMatch(f.Name) || f.Extension.Equals(".lnk", StringComparison.OrdinalIgnoreCase)).OrderBy(f => f.Name, StringComparer.CurrentCultureIgnoreCase)))
                     {
                         if (_showHiddenItems || !(info.Name.StartsWith(".") || info.Attributes.HasFlag(FileAttributes.Hidden)))
                         {
