@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -24,11 +25,7 @@ namespace Seagull.Librarian.Tests
 
         public DialogTests()
         {
-            // Windows keeps Explorer's Hidden value (2: hidden items not shown); Mono's registry starts empty.
-            using ( RegistryKey key = Registry.CurrentUser.CreateSubKey( @"Software\Microsoft\Windows\CurrentVersion\Explorer\Advanced" ) )
-            {
-                key.SetValue( "Hidden", 2 );
-            }
+            SetHidden( 2 );
             File.WriteAllText( Path.Combine( _folder, "a.txt" ), "alpha text" );
             File.WriteAllText( Path.Combine( _folder, "b.doc" ), "bravo" );
             File.WriteAllText( Path.Combine( _folder, "c.log" ), "charlie" );
@@ -39,6 +36,17 @@ namespace Seagull.Librarian.Tests
             _vault.Add( @"\Docs\report.txt", "report v1", 1, "first" );
             _vault.Add( @"\Docs\report.txt", "report v2", 2, "second" );
             _vault.Add( @"\Docs\photo.png", "png" );
+        }
+
+        /// <summary>
+        /// Writes Explorer's Hidden value as Windows keeps it (2: hidden items not shown); Mono's registry starts empty.
+        /// </summary>
+        private static void SetHidden( int value )
+        {
+            using ( RegistryKey key = Registry.CurrentUser.CreateSubKey( @"Software\Microsoft\Windows\CurrentVersion\Explorer\Advanced" ) )
+            {
+                key.SetValue( "Hidden", value );
+            }
         }
 
         public void Dispose()
@@ -189,6 +197,28 @@ namespace Seagull.Librarian.Tests
                 Assert.Equal( ViewStyles.Detail, view.ViewStyle );
                 Assert.Equal( new[] { "a.txt", "b.doc", "keep.lnk" }, form.FileNameBox.AutoCompleteCustomSource.Cast<string>().ToArray() );
             } );
+        }
+
+        [Fact]
+        public void TheFileViewShowsHiddenItemsWhenExplorerDoesAndTakesTheLibrarysStringsForACultureItLacks()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
+            SetHidden( 1 );
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo( "fa-IR" );
+            try
+            {
+                using ( VaultListControl control = new VaultListControl() )
+                {
+                    FileView view = control.FileListView;
+                    view.CurrentFolder = _folder;
+                    Assert.Contains( ".hidden.txt", Names( view ) );
+                    Assert.Equal( Properties.Resources._Folder, view.Items.Cast<ListItem>().First( i => i.DisplayName == "sub" ).SubItems[ 2 ].Text );
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = culture;
+            }
         }
 
         [Fact]
