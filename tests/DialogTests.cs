@@ -239,6 +239,18 @@ namespace Seagull.Librarian.Tests
         }
 
         [Fact]
+        public void TheVaultIsNotOfferedWhenItsDatabaseFailsTheSchemaCheck()
+        {
+            _vault.Execute( "drop table [LibWorkFlows]" );
+            Show( form =>
+            {
+                var combo = form.LookIn.ShComboBoxControl;
+                Assert.DoesNotContain( Enumerable.Range( 0, combo.ItemsCount ), i => combo.GetComboBoxItem( i ).IsCustom );
+                Assert.Empty( form.ShortCutFolderView.VaultTree.Nodes );
+            } );
+        }
+
+        [Fact]
         public void DoubleClickOnAFileClosesTheDialogWithItsPath()
         {
             FileDialog dialog = Show( form =>
