@@ -169,8 +169,7 @@ namespace Seagull.Librarian.Core
                         + " where [Path] = @path or [Path] like @below escape '!'",
                         new object[] { "@path", path, "@newPath", newPath, "@below", EscapeLike( path + @"\" ) + "%" } );
                 }
-                Execute( connection, "insert into [History] ([Path], [Action], [Comment], [Modified], [ModifiedBy], [Computer])"
-                    + " values (@path, 'Rename', @comment, @modified, @user, @computer)", Stamp( "@path", path, "@comment", newPath ) );
+                AddHistory( connection, path, "Rename", newPath );
                 transaction.Commit();
             }
             return true;
@@ -195,8 +194,7 @@ namespace Seagull.Librarian.Core
                     Execute( connection, "delete from " + table + " where [Path] = @path or [Path] like @below escape '!'",
                         new object[] { "@path", path, "@below", EscapeLike( path + @"\" ) + "%" } );
                 }
-                Execute( connection, "insert into [History] ([Path], [Action], [Comment], [Modified], [ModifiedBy], [Computer])"
-                    + " values (@path, 'Delete', @comment, @modified, @user, @computer)", Stamp( "@path", path, "@comment", comment ) );
+                AddHistory( connection, path, "Delete", comment );
                 transaction.Commit();
             }
             return true;
@@ -224,6 +222,15 @@ namespace Seagull.Librarian.Core
             + " coalesce(r.[Modified], i.[Modified]), coalesce(r.[ModifiedBy], i.[ModifiedBy]), coalesce(r.[Computer], i.[Computer]),"
             + " coalesce(r.[Comment], i.[Comment]) from [VaultItems] i left join [Revisions] r on r.[Path] = i.[Path]"
             + " and r.[Revision] = (select max([Revision]) from [Revisions] where [Path] = i.[Path])";
+
+        /// <summary>
+        /// Keeps what was done to a path in the history, with its comment.
+        /// </summary>
+        private static void AddHistory( DbConnection connection, string path, string action, string comment )
+        {
+            Execute( connection, "insert into [History] ([Path], [Action], [Comment], [Modified], [ModifiedBy], [Computer])"
+                + " values (@path, @action, @comment, @modified, @user, @computer)", Stamp( "@path", path, "@action", action, "@comment", comment ) );
+        }
 
         /// <summary>
         /// Opens a connection to the vault database.
