@@ -1247,8 +1247,6 @@ namespace Seagull.Librarian
                         this.VaultMenu_Properties.Available = true;
                     }
                 }
-
-                this.VaultContextMenu.Show(Control.MousePosition);
             }
             else if ( this.vaultListView.SelectedItems.Count == 0 )
             {

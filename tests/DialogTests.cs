@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -218,6 +219,7 @@ namespace Seagull.Librarian.Tests
             finally
             {
                 Thread.CurrentThread.CurrentUICulture = culture;
+                SetHidden( 2 );
             }
         }
 
@@ -235,6 +237,30 @@ namespace Seagull.Librarian.Tests
 
                 view.ContextMenuStrip.Items[ "vaultMenu_Revision" ].PerformClick();
                 Assert.Equal( 0, view.Columns[ 1 ].Width );
+            } );
+        }
+
+        [Fact]
+        public void RightClickOnAFileInAFolderWithDeleteDeniedOffersGetRevisionAndPropertiesOnly()
+        {
+            _vault.Execute( @"insert into [Permissions] ([Path], [DeniedFileSystem]) values ('\Docs', 2)" );
+            Show( form =>
+            {
+                OpenVaultFolder( form, "Docs" );
+                VaultView view = form.VaultListControl.VaultView;
+                Rectangle bounds = view.Items.Cast<ListViewItem>().First( i => i.Text == "report.txt" ).Bounds;
+                Point point = new Point( bounds.X + 5, bounds.Y + bounds.Height / 2 );
+                Cursor.Position = view.PointToScreen( point );
+                view.ContextMenuStrip.Show( view, point );
+                try
+                {
+                    Assert.Equal( new[] { "VaultMenu_GetRevision", "VaultMenu_ExploreGetRevision_Seperator", "VaultMenu_Properties" },
+                        view.ContextMenuStrip.Items.Cast<ToolStripItem>().Where( i => i.Available ).Select( i => i.Name ) );
+                }
+                finally
+                {
+                    view.ContextMenuStrip.Close();
+                }
             } );
         }
 
