@@ -4,10 +4,16 @@ namespace Seagull.Librarian
 {
     /// <summary>
     /// An overridden ShComboBox class that accepts certain letter keys as input characters
-    /// and raises KeyDown events for the key messages it preprocesses.
+    /// and raises KeyDown events for the key-down messages it preprocesses.
     /// </summary>
     public class VaultComboBox : LogicNP.ShComboBoxControl.ShComboBox
     {
+        /// <summary>
+        /// The messages a control gets when a key, or a key with Alt, is pressed.
+        /// </summary>
+        private const int WM_KEYDOWN = 0x0100;
+        private const int WM_SYSKEYDOWN = 0x0104;
+
         /// <summary>
         /// Constructs an instance, performing control initializations
         /// </summary>
@@ -47,7 +53,7 @@ namespace Seagull.Librarian
         }
 
         /// <summary>
-        /// Converts the preprocessed key messages to KeyDown events.
+        /// Converts the preprocessed key-down messages to KeyDown events.
         /// The messages also pass through to the base class.
         /// </summary>
         /// <param name="msg">A Windows message</param>
@@ -57,12 +63,13 @@ namespace Seagull.Librarian
             // The base class handles the message first, and its result is returned unchanged
             // whether or not a KeyDown is raised.
             bool rt = base.PreProcessMessage(ref msg);
-            // WParam is read as a Keys code for every message passed in. Enum.ToObject accepts any
-            // integer, so values that match no named Keys member still give a value.
+            // WParam is read as a Keys code. Enum.ToObject accepts any integer, so values that
+            // match no named Keys member still give a value.
             System.Windows.Forms.Keys? keyCode = System.Enum.ToObject(typeof(System.Windows.Forms.Keys), msg.WParam.ToInt32()) as System.Windows.Forms.Keys?;
-            if (keyCode != null && keyCode.HasValue)
+            if ((msg.Msg == WM_KEYDOWN || msg.Msg == WM_SYSKEYDOWN) && keyCode != null && keyCode.HasValue)
             {
-                // One KeyDown is raised per preprocessed message, whatever the base call returned.
+                // One KeyDown is raised per preprocessed key-down message, whatever the base call
+                // returned. Key-up and char messages raise none.
                 this.OnKeyDown(new System.Windows.Forms.KeyEventArgs(keyCode.Value));
             }
             return rt;

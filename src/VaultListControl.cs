@@ -1268,7 +1268,7 @@ namespace Seagull.Librarian
                     }
                 }
                 // If a multiple selection holds any folder, no menu is shown. A selection of files
-                // only offers Delete and Properties, with no Rename or Get Revision.
+                // only offers Delete, and Properties for one file, with no Rename or Get Revision.
                 if ( hasDirectory )
                 {
                     e.Cancel = true;
@@ -1280,8 +1280,8 @@ namespace Seagull.Librarian
                 this.VaultMenu_ExploreGetRevision_Seperator.Available = false;
                 this.VaultMenu_Delete.Available = true;
                 this.VaultMenu_Rename.Available = false;
-                this.VaultMenu_DeleteRename_Seperator.Available = true;
-                this.VaultMenu_Properties.Available = true;
+                this.VaultMenu_DeleteRename_Seperator.Available = this.vaultListView.SelectedItems.Count == 1;
+                this.VaultMenu_Properties.Available = this.vaultListView.SelectedItems.Count == 1;
             }
         }
 

@@ -46,7 +46,7 @@ namespace Seagull.Librarian.Tests
         }
 
         [Fact]
-        public void VaultComboTakesLNTAsInputAndRaisesKeyDownForPreprocessedKeys()
+        public void VaultComboTakesLNTAsInputAndRaisesKeyDownForPreprocessedKeyDownsOnly()
         {
             using ( Probe combo = new Probe() )
             {
@@ -59,6 +59,14 @@ namespace Seagull.Librarian.Tests
                 Message message = Message.Create( combo.Handle, 0x100, (IntPtr)Keys.L, IntPtr.Zero );
                 combo.PreProcessMessage( ref message );
                 Assert.Equal( Keys.L, pressed );
+
+                pressed = Keys.None;
+                foreach ( int keyUpOrChar in new[] { 0x101, 0x102 } )
+                {
+                    message = Message.Create( combo.Handle, keyUpOrChar, (IntPtr)Keys.N, IntPtr.Zero );
+                    combo.PreProcessMessage( ref message );
+                }
+                Assert.Equal( Keys.None, pressed );
             }
         }
 
