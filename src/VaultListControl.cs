@@ -89,7 +89,7 @@ namespace Seagull.Librarian
         private System.Windows.Forms.ToolStripMenuItem vaultMenu_ModifiedBy;
         private System.Windows.Forms.ToolStripMenuItem vaultMenu_Computer;
         private System.Windows.Forms.ToolStripMenuItem vaultMenu_Comment;
-        private System.Windows.Forms.Timer timer1;
+        private System.Windows.Forms.Timer previewTimer;
 
         #endregion Designer Fields
         
@@ -120,7 +120,7 @@ namespace Seagull.Librarian
             this.vaultMenu_Computer = new System.Windows.Forms.ToolStripMenuItem();
             this.vaultMenu_Comment = new System.Windows.Forms.ToolStripMenuItem();
             this.fileView = new LogicNP.FileViewControl.FileView(this.components);
-            this.timer1 = new System.Windows.Forms.Timer(this.components);
+            this.previewTimer = new System.Windows.Forms.Timer(this.components);
             this.VaultContextMenu.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -280,10 +280,10 @@ namespace Seagull.Librarian
             this.fileView.BeforeFill += new LogicNP.FileViewControl.BeforeFillEventHandler(this.fileView_BeforeFill);
             this.fileView.AfterFill += new LogicNP.FileViewControl.AfterFillEventHandler(this.fileView_AfterFill);
             // 
-            // timer1
+            // previewTimer
             // 
-            this.timer1.Interval = 250;
-            this.timer1.Tick += new System.EventHandler(this.timer1_Tick);
+            this.previewTimer.Interval = 250;
+            this.previewTimer.Tick += new System.EventHandler(this.previewTimer_Tick);
             // 
             // VaultListControl
             // 
@@ -1647,12 +1647,12 @@ namespace Seagull.Librarian
 
         #endregion fileView_AfterItemAdd
         
-        #region timer1_Tick
+        #region previewTimer_Tick
 
         /// <summary>
         /// Timer for the preview window
         /// </summary>
-        private void timer1_Tick( object sender, EventArgs e )
+        private void previewTimer_Tick( object sender, EventArgs e )
         {
             // The timer ticks every 250 ms, but the preview refreshes only once the selection has
             // been still for more than 500 ms. For example, a selection at t=0 is skipped at the
@@ -1673,7 +1673,7 @@ namespace Seagull.Librarian
             }
         }
 
-        #endregion timer1_Tick
+        #endregion previewTimer_Tick
 
         #endregion FileView events
         
@@ -1726,11 +1726,11 @@ namespace Seagull.Librarian
 
         public void StartTimer()
         {
-            this.timer1.Start();
+            this.previewTimer.Start();
         }
         public void StopTimer()
         {
-            this.timer1.Stop();
+            this.previewTimer.Stop();
         }
 
         public void StopBackgroundWorkers()
