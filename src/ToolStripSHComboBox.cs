@@ -47,11 +47,11 @@ namespace Seagull.Librarian
         {
             get
             {
-                return (this.Control as LogicNP.ShComboBoxControl.ShComboBox).BorderStyle;
+                return ShComboBoxControl.BorderStyle;
             }
             set
             {
-                (this.Control as LogicNP.ShComboBoxControl.ShComboBox).BorderStyle = value;
+                ShComboBoxControl.BorderStyle = value;
             }
         }
 
@@ -81,7 +81,7 @@ namespace Seagull.Librarian
                 if (ShComboBoxControl.GetComboBoxItem(iLoop).IsCustom)
                 {
                     ShComboBoxControl.GetComboBoxItem(iLoop).Text =
-                        (string.Format("{0} ({1})", Librarian.Core.Identity.Product.Name, path));
+                        string.Format("{0} ({1})", Librarian.Core.Identity.Product.Name, path);
                     break;
                 }
             }

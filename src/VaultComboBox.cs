@@ -66,7 +66,7 @@ namespace Seagull.Librarian
             // WParam is read as a Keys code. Enum.ToObject accepts any integer, so values that
             // match no named Keys member still give a value.
             System.Windows.Forms.Keys? keyCode = System.Enum.ToObject(typeof(System.Windows.Forms.Keys), msg.WParam.ToInt32()) as System.Windows.Forms.Keys?;
-            if ((msg.Msg == WM_KEYDOWN || msg.Msg == WM_SYSKEYDOWN) && keyCode != null && keyCode.HasValue)
+            if ((msg.Msg == WM_KEYDOWN || msg.Msg == WM_SYSKEYDOWN) && keyCode.HasValue)
             {
                 // One KeyDown is raised per preprocessed key-down message, whatever the base call
                 // returned. Key-up and char messages raise none.

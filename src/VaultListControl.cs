@@ -1556,9 +1556,7 @@ namespace Seagull.Librarian
                             && !item.IsSpecialFolder( SpecialFolders.MyVideo ) && !item.IsSpecialFolder( SpecialFolders.Network ) ) )
                             continue;
 
-                        string tempPath = item.Path;
-
-                        FileDialogForm.Instance.History.Remove( tempPath );
+                        FileDialogForm.Instance.History.Remove( item.Path );
 
                         FileDialogForm.Instance.UpdateHistoryList();
                     }
